@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
 
 using ChunkTranslator;
 
@@ -741,7 +738,7 @@ namespace TileEngine
                         Block b = selectedBlocks[(int)selectionBorder.X - (int)startCoords.X,
                             (int)selectionBorder.Y - (int)startCoords.Y, 0];
 
-                        DrawBlock(new HeightTile(b.BlockType, b.BlockData),
+                        DrawBlock(new HeightTile(b.BlockType, b.dataHIGH),
                             x,
                             y,
                             z, depthOffset - 0.0000001f,
