@@ -10,19 +10,13 @@ namespace Tests
     {
         const int First = 786444, Second = First + Chunk.Size;
 
-        static ChunkTranslator.ChunkTranslator Open(string path)
-        {
-            ChunkTranslator.ChunkTranslator t = new ChunkTranslator.ChunkTranslator();
-            t.Load(path);
-            return t;
-        }
 
         [Fact]
         public void LoadAndGetDirectoryEntryGiveTheBlocksOfTheFile()
         {
             string path = World.Make();
             byte[] file = File.ReadAllBytes(path);
-            ChunkTranslator.ChunkTranslator t = Open(path);
+            ChunkTranslator.ChunkTranslator t = World.Open(path);
 
             Assert.Equal(4, t.entries.Count);
             DirectoryEntry d = t.GetDirectoryEntry(4, 5);
@@ -50,7 +44,7 @@ namespace Tests
         {
             string path = World.Make();
             byte[] before = File.ReadAllBytes(path);
-            ChunkTranslator.ChunkTranslator t = Open(path);
+            ChunkTranslator.ChunkTranslator t = World.Open(path);
             DirectoryEntry d = t.GetDirectoryEntry(4, 5);
             Block b = d.chunk.GetBlock(1, 2, 3);
             b.BlockType = (byte)BlockId.Glass;
@@ -59,7 +53,7 @@ namespace Tests
             t.SaveChunk(d);
 
             Assert.False(d.modified);
-            Assert.Equal(BlockId.Glass, Open(path).GetDirectoryEntry(4, 5).chunk.GetBlock(1, 2, 3).blockId);
+            Assert.Equal(BlockId.Glass, World.Open(path).GetDirectoryEntry(4, 5).chunk.GetBlock(1, 2, 3).blockId);
             before[World.BlockOffset(Second, 1, 2, 3)] = (byte)BlockId.Glass;
             Assert.Equal(before, File.ReadAllBytes(path));
         }
@@ -68,14 +62,14 @@ namespace Tests
         public void SaveAllChunksWritesOnlyTheModifiedEntries()
         {
             string path = World.Make();
-            ChunkTranslator.ChunkTranslator t = Open(path);
+            ChunkTranslator.ChunkTranslator t = World.Open(path);
             DirectoryEntry first = t.GetDirectoryEntry(3, 5), second = t.GetDirectoryEntry(4, 5);
             first.chunk.GetBlock(0, 0, 0).BlockType = (byte)BlockId.Sand;
             second.chunk.GetBlock(0, 0, 0).BlockType = (byte)BlockId.Sand;
             second.modified = true;
             t.SaveAllChunks();
 
-            ChunkTranslator.ChunkTranslator again = Open(path);
+            ChunkTranslator.ChunkTranslator again = World.Open(path);
             Assert.Equal(BlockId.Bedrock, again.GetDirectoryEntry(3, 5).chunk.GetBlock(0, 0, 0).blockId);
             Assert.Equal(BlockId.Sand, again.GetDirectoryEntry(4, 5).chunk.GetBlock(0, 0, 0).blockId);
             Assert.False(second.modified);
@@ -84,7 +78,7 @@ namespace Tests
         [Fact]
         public void PerformCleanupDropsChunksNotInUseAndTheyLoadAgain()
         {
-            ChunkTranslator.ChunkTranslator t = Open(World.Make());
+            ChunkTranslator.ChunkTranslator t = World.Open(World.Make());
             DirectoryEntry kept = t.GetDirectoryEntry(3, 5), dropped = t.GetDirectoryEntry(4, 5);
             Chunk keptChunk = kept.chunk;
             byte[] blocks = dropped.chunk.ToBytes();
@@ -99,7 +93,7 @@ namespace Tests
         public void ComputeSurfaceAtFollowsAnEdit()
         {
             string path = World.Make();
-            ChunkTranslator.ChunkTranslator t = Open(path);
+            ChunkTranslator.ChunkTranslator t = World.Open(path);
             DirectoryEntry d = t.GetDirectoryEntry(4, 5);
             int surfaceAt = Second + 16 + 65536 + (5 * 16 + 6) * 4;
             byte ground = File.ReadAllBytes(path)[surfaceAt];
@@ -124,7 +118,7 @@ namespace Tests
                 f.Position = Second;
                 f.WriteByte(0);
             }
-            ChunkTranslator.ChunkTranslator t = Open(path);
+            ChunkTranslator.ChunkTranslator t = World.Open(path);
             Assert.NotNull(t.GetDirectoryEntry(3, 5));
             Assert.Throws<InvalidDataException>(() => t.GetDirectoryEntry(4, 5));
         }

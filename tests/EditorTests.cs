@@ -80,12 +80,6 @@ namespace Tests
             return file.GetDirectoryEntry(x / 16, y / 16).chunk.GetBlock(x % 16, y % 16, z);
         }
 
-        static ChunkTranslator.ChunkTranslator Open(string path)
-        {
-            ChunkTranslator.ChunkTranslator t = new ChunkTranslator.ChunkTranslator();
-            t.Load(path);
-            return t;
-        }
 
         [Fact]
         public void StartFillsTheListsAndTheMapAndClosingTheFormEndsRun()
@@ -107,7 +101,7 @@ namespace Tests
                 Assert.Equal(Enum.GetValues(typeof(BlockId)).Length - 2, blocks);
                 Assert.Equal(4, chunks);
                 Assert.Equal(new Vector2(48, 80), Camera.Location);
-                ChunkTranslator.ChunkTranslator file = Open(path);
+                ChunkTranslator.ChunkTranslator file = World.Open(path);
                 for (int y = 0; y < 32; y++)
                     for (int x = 0; x < 32; x++)
                     {
@@ -146,7 +140,7 @@ namespace Tests
                 Raise(main.GetXna(), "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 0, 0, 120));
                 Assert.Equal(2, game.myMap.minZ);
                 int x = (int)Camera.Location.X;
-                Assert.Equal((int)FileBlock(Open(path), x + 3, 80 + 4, 2).blockId, game.myMap.Rows[4].Columns[3].HeightTiles[0].id);
+                Assert.Equal((int)FileBlock(World.Open(path), x + 3, 80 + 4, 2).blockId, game.myMap.Rows[4].Columns[3].HeightTiles[0].id);
             }
         }
 
@@ -172,10 +166,10 @@ namespace Tests
             {
                 Assert.Contains("Mouse: 512, 272", labels);
                 Assert.Contains("Type: Glass  Data: 0", labels);
-                Assert.Equal(BlockId.Glass, FileBlock(Open(path), (int)real.X, (int)real.Y, 6).blockId);
+                Assert.Equal(BlockId.Glass, FileBlock(World.Open(path), (int)real.X, (int)real.Y, 6).blockId);
 
                 Raise(main.GetXna(), "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, 512, 272, 0));
-                Assert.Equal(BlockId.Air, FileBlock(Open(path), (int)real.X, (int)real.Y, 6).blockId);
+                Assert.Equal(BlockId.Air, FileBlock(World.Open(path), (int)real.X, (int)real.Y, 6).blockId);
             }
         }
 
@@ -198,10 +192,10 @@ namespace Tests
                 paste.PerformClick();
                 Assert.True(main.paste);
 
-                ChunkTranslator.ChunkTranslator before = Open(path);
+                ChunkTranslator.ChunkTranslator before = World.Open(path);
                 game.myMap.PasteSelection(new Vector2(20, 10), 0, Dimensions, main.selection);
 
-                ChunkTranslator.ChunkTranslator after = Open(path);
+                ChunkTranslator.ChunkTranslator after = World.Open(path);
                 for (int x = 0; x < 4; x++)
                     for (int y = 0; y < 3; y++)
                         for (int z = 0; z < 3; z++)
@@ -227,9 +221,9 @@ namespace Tests
             Assert.Equal(new Vector2(71, 51), map.GetRealCoordinates(3, 5, 3, dimensions));
             Assert.Equal(new Vector2(32, 48), map.GetRealCoordinates(3, 5, 4, dimensions));
 
-            Vector3[] area = map.GetSelectedArea(new[] { new Vector3(9, 2, 7), new Vector3(4, 6, 7) });
+            Vector3[] area = map.GetSelectedArea(new[] { new Vector3(9, 2, 8), new Vector3(4, 6, 7) });
             Assert.Equal(new Vector3(4, 2, 7), area[0]);
-            Assert.Equal(new Vector3(9, 6, 7), area[1]);
+            Assert.Equal(new Vector3(9, 6, 8), area[1]);
         }
 
         [Fact]
@@ -249,15 +243,15 @@ namespace Tests
         }
 
         [Fact]
-        public void SetCameraMovesToTheChunkAndCleanupDropsTheOthers()
+        public void ChoosingAChunkMovesTheCameraAndCleanupDropsTheOthers()
         {
             string path = World.Make();
             using (MainWindow main = new MainWindow())
             using (Game1 game = Run(main, path))
             {
-                game.SetCamera(4, 6);
+                main.Controls.OfType<ListBox>().Single().SelectedIndex = 3;
                 Assert.Equal(new Vector2(64, 96), Camera.Location);
-                ChunkTranslator.ChunkTranslator file = Open(path);
+                ChunkTranslator.ChunkTranslator file = World.Open(path);
                 for (int z = 1; z < 7; z++)
                     Assert.Equal((int)FileBlock(file, 64 + 5, 96 + 7, z).blockId, game.myMap.Rows[7].Columns[5].HeightTiles[z - 1].id);
                 Assert.Empty(game.myMap.Rows[20].Columns[5].HeightTiles);

@@ -26,6 +26,13 @@ namespace Tests
             return path;
         }
 
+        public static ChunkTranslator.ChunkTranslator Open(string path)
+        {
+            ChunkTranslator.ChunkTranslator t = new ChunkTranslator.ChunkTranslator();
+            t.Load(path);
+            return t;
+        }
+
         /// <summary>Offset in the file of block (x, y, z) of the chunk at chunkOffset.</summary>
         public static int BlockOffset(int chunkOffset, int x, int y, int z)
         {
