@@ -110,10 +110,7 @@ namespace Microsoft.Xna.Framework.Graphics
             this.device = device;
         }
 
-        public void Begin(SpriteSortMode sortMode, BlendState blendState)
-        {
-            sprites.Clear();
-        }
+        public void Begin(SpriteSortMode sortMode, BlendState blendState) { }
 
         public void Draw(Texture2D texture, Rectangle destinationRectangle, Rectangle? sourceRectangle, Color color,
             float rotation, Vector2 origin, SpriteEffects effects, float layerDepth)
