@@ -429,7 +429,7 @@ namespace TileEngine
                             // from that value in DrawBlock.
                             depthZ = 0.7f - (((newWidth + (newHeight * Tile.TileWidth))) / maxloc);
                             int HTcount = 0;
-                            if (newWidth > 0 && newHeight > 0 && 
+                            if (newWidth >= 0 && newHeight >= 0 && 
                                 newWidth < myMap.MapWidth && newHeight < myMap.MapHeight )
                             {
                                 // Blocks are drawn bottom to top. HTcount is the stack position,
@@ -477,11 +477,11 @@ namespace TileEngine
                             newWidth = minX + i;
                             depthZ = 0.7f - (((newHeight + (newWidth * Tile.TileWidth))) / maxloc);
                             expy = 0;
-                            if (newHeight > 0 && newWidth > 0 && 
-                                newHeight < myMap.MapWidth && newWidth < myMap.MapHeight)
+                            if (newHeight >= 0 && squaresDown - newWidth >= 0 && 
+                                newHeight < myMap.MapWidth && squaresDown - newWidth < myMap.MapHeight)
                             {
-                                // The row index is squaresDown - newWidth. It must stay within
-                                // Rows, which the bounds test above does not check directly.
+                                // The row index is squaresDown - newWidth, which the bounds test
+                                // above keeps within Rows.
                                 foreach (HeightTile tile in myMap.Rows[squaresDown - newWidth].Columns[newHeight].HeightTiles)
                                 {
                                     DrawBlock(tile,
@@ -518,7 +518,7 @@ namespace TileEngine
                             depthZ = 0.7f - (((newWidth + (newHeight * Tile.TileWidth))) / maxloc);
                             expy = 0;
                             if (newWidth > 0 && newHeight > 0 &&
-                                newWidth < myMap.MapWidth && newHeight < myMap.MapHeight)
+                                squaresAcross - newWidth < myMap.MapWidth && squaresDown - newHeight < myMap.MapHeight)
                             {
                                 foreach (HeightTile tile in myMap.Rows[squaresDown-newHeight].Columns[squaresAcross-newWidth].HeightTiles)
                                 {
@@ -557,7 +557,7 @@ namespace TileEngine
                             depthZ = 0.7f - (((newHeight + (newWidth * Tile.TileWidth))) / maxloc);
                             expy = 0;
                             if (newHeight > 0 && newWidth > 0 &&
-                                newHeight < myMap.MapWidth && newWidth < myMap.MapHeight )
+                                squaresDown - newHeight < myMap.MapWidth && newWidth < myMap.MapHeight )
                             {
 
                                 foreach (HeightTile tile in myMap.Rows[newWidth].Columns[squaresDown - newHeight].HeightTiles)

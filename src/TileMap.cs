@@ -103,11 +103,11 @@ namespace TileEngine
             // Width and Height hold end coordinates here, not sizes; the loops below run up to
             // them.
             Rectangle rangeOfChunks = new Rectangle(temporaryArray[0], temporaryArray[1], temporaryArray[0] + OffsetX, temporaryArray[1] + OffsetY);
-            // Stepping by 16 takes one sample per chunk, and dividing by 16 turns a block
-            // coordinate into a chunk coordinate.
-            for (int y = rangeOfChunks.Y; y < rangeOfChunks.Height; y += 16)
+            // Starting at the edge of the first chunk and stepping by 16 takes one sample per
+            // chunk, and dividing by 16 turns a block coordinate into a chunk coordinate.
+            for (int y = rangeOfChunks.Y / 16 * 16; y < rangeOfChunks.Height; y += 16)
             {
-                for (int x = rangeOfChunks.X; x < rangeOfChunks.Width; x += 16)
+                for (int x = rangeOfChunks.X / 16 * 16; x < rangeOfChunks.Width; x += 16)
                 {
                     temp = new int[2] { x / 16, y / 16 };
                     if (!loadList.Contains(temp))
@@ -203,8 +203,8 @@ namespace TileEngine
         {
             Vector2 real = GetRealCoordinates(relX, relY, orientation, dimensions);
             int posX = (int)real.X, posY = (int)real.Y;
-            int chunkX = posX / 16;
-            int chunkY = posY / 16;
+            int chunkX = (int)Math.Floor(posX / 16.0);
+            int chunkY = (int)Math.Floor(posY / 16.0);
             DirectoryEntry d = GetChunk(chunkX, chunkY);
             if (d != null)
             {
@@ -238,7 +238,7 @@ namespace TileEngine
             {
                 for (int x = (int)Camera.Location.X; x < (int)Camera.Location.X + MapWidth; x++)
                 {
-                    d = GetChunk(x / 16, y / 16);
+                    d = GetChunk((int)Math.Floor(x / 16.0), (int)Math.Floor(y / 16.0));
                     // The tiles are cleared even where no chunk is loaded, so those cells show
                     // nothing.
                     Rows[y - (int)Camera.Location.Y].Columns[x - (int)Camera.Location.X].HeightTiles.Clear();
@@ -272,7 +272,7 @@ namespace TileEngine
             {
                 for (int x = (int)s[0].X; x <= (int)s[1].X; x++)
                 {
-                    DirectoryEntry d = translator.GetDirectoryEntry(x / 16, y / 16);
+                    DirectoryEntry d = translator.GetDirectoryEntry((int)Math.Floor(x / 16.0), (int)Math.Floor(y / 16.0));
                     if (d != null && d.chunk != null)
                     {
                         for (int z = (int)s[0].Z; z <= (int)s[1].Z; z++)
@@ -302,7 +302,7 @@ namespace TileEngine
             {
                 for (int x = (int)real.X; x < (int)real.X + selectedArea.GetLength(0); x++)
                 {
-                    d = GetChunk(x / 16, y / 16);
+                    d = GetChunk((int)Math.Floor(x / 16.0), (int)Math.Floor(y / 16.0));
                     // Only preloaded chunks are written, and the rest of the area is dropped.
                     if (d != null && d.chunk != null)
                     {
@@ -330,6 +330,7 @@ namespace TileEngine
                                 }
                             }
                         }
+                        d.chunk.ComputeSurfaceAt(x % 16, y % 16);
                     }
                 }
             }

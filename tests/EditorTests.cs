@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using ChunkTranslator;
@@ -224,6 +225,27 @@ namespace Tests
             Vector3[] area = map.GetSelectedArea(new[] { new Vector3(9, 2, 8), new Vector3(4, 6, 7) });
             Assert.Equal(new Vector3(4, 2, 7), area[0]);
             Assert.Equal(new Vector3(9, 6, 8), area[1]);
+        }
+
+        [Fact]
+        public void ReconstructMapFillsEveryChunkInRangeAndNothingLeftOfChunkZero()
+        {
+            string path = World.Make();
+            // Chunk (3, 5), the first in the directory, becomes chunk (0, 5).
+            using (FileStream file = File.OpenWrite(path))
+                file.Write(new byte[4], 0, 4);
+            Camera.Viewport = new Vector2(1024, 544);
+            TileMap map = new TileMap(path);
+            // Where eight presses of Up from chunk (3, 5) put the view: the range ends two blocks
+            // into chunk row 6.
+            Camera.Location = new Vector2(48, 40);
+            map.ReconstructMap();
+            Assert.NotEmpty(map.Rows[56].Columns[0].HeightTiles);
+            // One press of Left from chunk (0, 5).
+            Camera.Location = new Vector2(-5, 80);
+            map.ReconstructMap();
+            Assert.Empty(map.Rows[0].Columns[4].HeightTiles);
+            Assert.NotEmpty(map.Rows[0].Columns[5].HeightTiles);
         }
 
         [Fact]
