@@ -467,7 +467,7 @@ namespace TileEngine
                     {
                         int newWidth = 0;
                         int newHeight = 0;
-                        int expy = 0;
+                        int HTcount = 0;
                         bool draw = true;
 
                         for (int j = 0; j < squaresDown; j++)
@@ -476,7 +476,7 @@ namespace TileEngine
                             newHeight = minY + j;
                             newWidth = minX + i;
                             depthZ = 0.7f - (((newHeight + (newWidth * Tile.TileWidth))) / maxloc);
-                            expy = 0;
+                            HTcount = 0;
                             if (newHeight >= 0 && squaresDown - newWidth >= 0 && 
                                 newHeight < myMap.MapWidth && squaresDown - newWidth < myMap.MapHeight)
                             {
@@ -485,15 +485,15 @@ namespace TileEngine
                                 foreach (HeightTile tile in myMap.Rows[squaresDown - newWidth].Columns[newHeight].HeightTiles)
                                 {
                                     DrawBlock(tile,
-                                        i, j, expy, depthZ, draw);
+                                        i, j, HTcount, depthZ, draw);
 
                                     if (areaSelected)
                                     {
-                                        DrawStoredSelection(i, j, expy, depthZ);
+                                        DrawStoredSelection(i, j, HTcount, depthZ);
                                     }
-                                    expy++;
+                                    HTcount++;
                                 }
-                                if (expy > 0)
+                                if (HTcount > 0)
                                 {
                                     DrawSelection(myMap.Rows[squaresDown - newWidth].Columns[newHeight].HeightTiles[myMap.Rows[squaresDown - newWidth].Columns[newHeight].HeightTiles.Count - 1],
                                             depthZ, i, j);
@@ -508,7 +508,7 @@ namespace TileEngine
                     {
                         int newWidth = 0;
                         int newHeight = 0;
-                        int expy = 0;
+                        int HTcount = 0;
                         bool draw = true;
 
                         for (int j = squaresAcross; j > 0; j--)
@@ -516,22 +516,22 @@ namespace TileEngine
                             newWidth = minX + j;
                             newHeight = minY + i;
                             depthZ = 0.7f - (((newWidth + (newHeight * Tile.TileWidth))) / maxloc);
-                            expy = 0;
+                            HTcount = 0;
                             if (newWidth > 0 && newHeight > 0 &&
                                 squaresAcross - newWidth < myMap.MapWidth && squaresDown - newHeight < myMap.MapHeight)
                             {
                                 foreach (HeightTile tile in myMap.Rows[squaresDown-newHeight].Columns[squaresAcross-newWidth].HeightTiles)
                                 {
                                     DrawBlock(tile,
-                                        j, i, expy, depthZ, draw);
+                                        j, i, HTcount, depthZ, draw);
 
                                     if (areaSelected)
                                     {
-                                        DrawStoredSelection(j, i, expy, depthZ);
+                                        DrawStoredSelection(j, i, HTcount, depthZ);
                                     }
-                                    expy++;
+                                    HTcount++;
                                 }
-                                if (expy > 0)
+                                if (HTcount > 0)
                                 {
                                     DrawSelection(myMap.Rows[squaresDown - newHeight].Columns[squaresAcross - newWidth].HeightTiles[myMap.Rows[squaresDown - newHeight].Columns[squaresAcross - newWidth].HeightTiles.Count - 1],
                                             depthZ, j, i);
@@ -546,7 +546,7 @@ namespace TileEngine
                     {
                         int newWidth = 0;
                         int newHeight = 0;
-                        int expy = 0;
+                        int HTcount = 0;
                         bool draw = true;
 
                         for (int j = 0; j < squaresDown; j++)
@@ -555,7 +555,7 @@ namespace TileEngine
                             newHeight = minY + j;
                             newWidth = minX + i;
                             depthZ = 0.7f - (((newHeight + (newWidth * Tile.TileWidth))) / maxloc);
-                            expy = 0;
+                            HTcount = 0;
                             if (newHeight > 0 && newWidth > 0 &&
                                 squaresDown - newHeight < myMap.MapWidth && newWidth < myMap.MapHeight )
                             {
@@ -563,16 +563,16 @@ namespace TileEngine
                                 foreach (HeightTile tile in myMap.Rows[newWidth].Columns[squaresDown - newHeight].HeightTiles)
                                 {
                                     DrawBlock(tile,
-                                        i, j, expy, depthZ, draw);
+                                        i, j, HTcount, depthZ, draw);
 
                                     if (areaSelected)
                                     {
-                                        DrawStoredSelection(i, j, expy, depthZ);
+                                        DrawStoredSelection(i, j, HTcount, depthZ);
                                     }
-                                    expy++;
+                                    HTcount++;
                                 }
                             }
-                            if (expy > 0)
+                            if (HTcount > 0)
                             {
                                 DrawSelection(myMap.Rows[newWidth].Columns[squaresDown - newHeight].HeightTiles[myMap.Rows[newWidth].Columns[squaresDown - newHeight].HeightTiles.Count - 1],
                                         depthZ, i, j);
@@ -764,7 +764,7 @@ namespace TileEngine
             int tileW = Tile.TileWidth;
             int tileH = Tile.TileHeight;
 
-            int zTiles = (int)(Camera.Viewport.X / tileW);
+            int widthTiles = (int)(Camera.Viewport.X / tileW);
             int heightTiles = (int)(Camera.Viewport.Y / tileH);
 
 
@@ -772,7 +772,7 @@ namespace TileEngine
             // The result is a screen grid cell, not a map position, and callers convert it with
             // GetRealCoordinates.
             float row = (int)Math.Floor(((x_mouse + 2.0f * y_mouse) 
-                                                / tileW + zTiles - 10.5));
+                                                / tileW + widthTiles - 10.5));
             // Math.Floor makes positions left of or above a cell boundary fall into the lower
             // cell, including negative values.
             float col = (int)Math.Floor((2.0f * y_mouse 
