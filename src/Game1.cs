@@ -57,8 +57,8 @@ namespace TileEngine
             // This captures the initial 40 by 40 grid. Initialize later recomputes squaresAcross
             // and squaresDown but leaves this vector unchanged, so every map call that takes
             // dimensions receives 40 by 40.
-            dimensions = new Vector2((float)squaresAcross,
-                                        (float)squaresDown);
+            dimensions = new Vector2(squaresAcross,
+                                        squaresDown);
             this.drawSurface = drawSurface;
 
             // Rendering is sent to the supplied control handle instead of the game's own window.
@@ -95,7 +95,7 @@ namespace TileEngine
         protected override void Initialize()
         {
             Viewport viewport = graphics.GraphicsDevice.Viewport;
-            Camera.Viewport = new Vector2(viewport.Width, graphics.GraphicsDevice.Viewport.Height);
+            Camera.Viewport = new Vector2(viewport.Width, viewport.Height);
 
             // Sizes the drawn grid from the viewport, with two extra cells per axis doubled plus a
             // margin of 16. For example, an 800x600 viewport with 64-pixel tiles gives
@@ -401,9 +401,8 @@ namespace TileEngine
             spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend);
 
             // The grid origin is fixed at map cell 0,0. The camera location is not applied here.
-            Vector2 realCoords = new Vector2(0, 0);
-            int minX = (int)realCoords.X;
-            int minY = (int)realCoords.Y;
+            int minX = 0;
+            int minY = 0;
             float depthZ;
             bool areaSelected = frm.IsAreaSelected();
             // Scales cell positions into the depth range. A whole row (TileWidth cells) shifts
@@ -597,8 +596,7 @@ namespace TileEngine
         /// </summary>
         public void SetCamera(int x, int y)
         {
-            System.Windows.Forms.Form thisForm = (System.Windows.Forms.Form)System.Windows.Forms.Control.FromHandle(this.Window.Handle);
-            thisForm.Focus();
+            System.Windows.Forms.Control.FromHandle(this.Window.Handle).Focus();
             Camera.Location.X = (x*16);
             Camera.Location.Y = (y*16);
 
@@ -678,7 +676,7 @@ namespace TileEngine
                 DrawBlock(new HeightTile((int)BlockId.Selection, 0),
                 (int)selectedTile.X,
                 (int)selectedTile.Y,
-                myMap.maxZ-myMap.minZ-1, depthOffset - 0.00001f,
+                myMap.maxZ-myMap.minZ-1, depthOffset - heightRowDepthMod,
                 true);
 
                 // This updates the form's info text every frame while the cell is hovered.
