@@ -98,21 +98,20 @@ namespace TileEngine
             }
 
             List<int[]> loadList = new List<int[]>(), removeList = new List<int[]>();
-            int[] temp = new int[2];
-            int[] temporaryArray = new int[] { (int)(Camera.Location.X + (Camera.Viewport.X / Tile.TileWidth / 2)), (int)(Camera.Location.Y + (Camera.Viewport.Y / Tile.TileHeight / 2)) };
+            int[] rangeStart = new int[] { (int)(Camera.Location.X + (Camera.Viewport.X / Tile.TileWidth / 2)), (int)(Camera.Location.Y + (Camera.Viewport.Y / Tile.TileHeight / 2)) };
             // Width and Height hold end coordinates here, not sizes; the loops below run up to
             // them.
-            Rectangle rangeOfChunks = new Rectangle(temporaryArray[0], temporaryArray[1], temporaryArray[0] + OffsetX, temporaryArray[1] + OffsetY);
+            Rectangle rangeOfChunks = new Rectangle(rangeStart[0], rangeStart[1], rangeStart[0] + OffsetX, rangeStart[1] + OffsetY);
             // Starting at the edge of the first chunk and stepping by 16 takes one sample per
             // chunk, and dividing by 16 turns a block coordinate into a chunk coordinate.
             for (int y = rangeOfChunks.Y / 16 * 16; y < rangeOfChunks.Height; y += 16)
             {
                 for (int x = rangeOfChunks.X / 16 * 16; x < rangeOfChunks.Width; x += 16)
                 {
-                    temp = new int[2] { x / 16, y / 16 };
-                    if (!loadList.Contains(temp))
+                    int[] chunk = new int[2] { x / 16, y / 16 };
+                    if (!loadList.Contains(chunk))
                     {
-                        loadList.Add(new int[2] { temp[0], temp[1] });
+                        loadList.Add(chunk);
                     }
                 }
             }
@@ -379,8 +378,7 @@ namespace TileEngine
                 minZ = (int)selection[1].Z;
                 maxZ = (int)selection[0].Z;
             }
-            Vector3[] selectedArea = new Vector3[2] { new Vector3(minX, minY, minZ), new Vector3(maxX, maxY, maxZ) };
-            return selectedArea;
+            return new Vector3[2] { new Vector3(minX, minY, minZ), new Vector3(maxX, maxY, maxZ) };
         }
     }
 }
