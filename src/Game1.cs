@@ -160,7 +160,7 @@ namespace TileEngine
             pericles6 = Content.Load<SpriteFont>(@"Fonts\Pericles6");
 
             myMap = new TileMap(path);
-            frm.GetTranslator(myMap.GetTranslator());
+            frm.SetTranslator(myMap.GetTranslator());
         }
 
         /// <summary>

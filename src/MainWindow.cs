@@ -129,7 +129,7 @@ namespace TileEngine
         /// <summary>
         /// Keeps the translator and lists the chunks of its directory.
         /// </summary>
-        public void GetTranslator(ChunkTranslator.ChunkTranslator translator)
+        public void SetTranslator(ChunkTranslator.ChunkTranslator translator)
         {
             this.translator = translator;
             foreach (DirectoryEntry d in translator.entries)
