@@ -31,7 +31,7 @@ namespace TileEngine
         }
 
         /// <summary>
-        /// Every cell therefore starts with exactly one base tile.
+        /// Every cell starts with exactly one base tile.
         /// </summary>
         public MapCell(int tileID)
         {
